@@ -1,0 +1,65 @@
+// Stand-in for BepInEx, the mod loader: the plug-in attribute, its base class and the console log.
+using System;
+using System.Reflection;
+using UnityEngine;
+
+namespace BepInEx
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class BepInPlugin : Attribute
+    {
+        public BepInPlugin(string GUID, string Name, string Version)
+        {
+            this.GUID = GUID;
+            this.Name = Name;
+            this.Version = Version;
+        }
+
+        public string GUID { get; }
+        public string Name { get; }
+        public string Version { get; }
+    }
+
+    public abstract class BaseUnityPlugin : MonoBehaviour
+    {
+        protected BaseUnityPlugin()
+        {
+            Logger = new Logging.ManualLogSource(GetType().GetCustomAttribute<BepInPlugin>().Name);
+        }
+
+        protected Logging.ManualLogSource Logger { get; }
+    }
+}
+
+namespace BepInEx.Logging
+{
+    /// <summary>
+    /// Writes each entry to the console as BepInEx's console does, e.g. "[Warning:Source] text".
+    /// </summary>
+    public class ManualLogSource
+    {
+        public ManualLogSource(string sourceName)
+        {
+            SourceName = sourceName;
+        }
+
+        public string SourceName { get; }
+
+        public void LogWarning(object data)
+        {
+            Console.WriteLine($"[Warning:{SourceName}] {data}");
+        }
+
+        public void LogError(object data)
+        {
+            Console.WriteLine($"[Error:{SourceName}] {data}");
+        }
+    }
+}
+
+namespace BepInEx.Configuration
+{
+    public class ConfigFile
+    {
+    }
+}
