@@ -38,6 +38,7 @@ namespace MonoMod.RuntimeDetour.HookGen
     {
         private static readonly Harmony harmony = new Harmony("MonoMod.RuntimeDetour");
         private static readonly MethodInfo prefix = typeof(HookEndpointManager).GetMethod(nameof(Prefix), BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly MethodInfo run = typeof(HookEndpointManager).GetMethod(nameof(Run), BindingFlags.NonPublic | BindingFlags.Static);
         private static readonly Dictionary<MethodBase, List<Delegate>> hooks = new Dictionary<MethodBase, List<Delegate>>();
 
         [ThreadStatic]
@@ -101,8 +102,8 @@ namespace MonoMod.RuntimeDetour.HookGen
         {
             var parameters = origType.GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
             var args = Expression.NewArrayInit(typeof(object), parameters.Select(p => Expression.Convert(p, typeof(object))));
-            var run = Expression.Call(typeof(HookEndpointManager).GetMethod(nameof(Run), BindingFlags.NonPublic | BindingFlags.Static), Expression.Constant(method, typeof(MethodBase)), Expression.Constant(methodHooks), Expression.Constant(index), args);
-            return Expression.Lambda(origType, run, parameters).Compile();
+            var call = Expression.Call(run, Expression.Constant(method, typeof(MethodBase)), Expression.Constant(methodHooks), Expression.Constant(index), args);
+            return Expression.Lambda(origType, call, parameters).Compile();
         }
     }
 }
