@@ -196,7 +196,7 @@ namespace StyxRailgunner
 
                 // Passing true also collects renderers on inactive objects. Without it the result
                 // would be shorter and the fixed indices below would move.
-                var mdl = model.GetComponentsInChildren<Renderer>(true);
+                var renderers = model.GetComponentsInChildren<Renderer>(true);
 
                 var skin = ScriptableObject.CreateInstance<SkinDef>();
 
@@ -221,7 +221,7 @@ namespace StyxRailgunner
                         // GetComponentsInChildren returns for this model, inactive children
                         // included. If the model hierarchy changes, these indices pick different
                         // renderers.
-                        gameObject = mdl[3].gameObject,
+                        gameObject = renderers[3].gameObject,
                         shouldActivate = false,
                     },
                     
@@ -232,7 +232,7 @@ namespace StyxRailgunner
                         defaultMaterial = assetBundle.LoadAsset<Material>("Assets/TexMat/StyxMat.mat"),
                         defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On,
                         ignoreOverlays = false,
-                        renderer = mdl[2]
+                        renderer = renderers[2]
                     },
                     
                 });
@@ -241,17 +241,17 @@ namespace StyxRailgunner
                     new SkinDef.MeshReplacement
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\StyxRailgunner\\Meshes\\DynamicStyx.mesh"),
-                        renderer = mdl[2]
+                        renderer = renderers[2]
                     },
                     new SkinDef.MeshReplacement
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\StyxRailgunner\\Meshes\\backpackDyn.mesh"),
-                        renderer = mdl[0]
+                        renderer = renderers[0]
                     },
                     new SkinDef.MeshReplacement
                     {
                         mesh = assetBundle.LoadAsset<Mesh>("Assets\\SkinMods\\StyxRailgunner\\Meshes\\gunDyn.mesh"),
-                        renderer = mdl[4]
+                        renderer = renderers[4]
                     },
                     
                 });
